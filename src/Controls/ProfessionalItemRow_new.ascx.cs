@@ -10,15 +10,6 @@ using System.IO;
 
     public partial class Controls_ProfessionalItemRow_new : System.Web.UI.UserControl
     {
-        protected System.Web.Profile.DefaultProfile Profile
-        {
-            get { return (System.Web.Profile.DefaultProfile)Context.Profile; }
-        }
-
-        protected HttpApplication ApplicationInstance
-        {
-            get { return Context.ApplicationInstance; }
-        }
 		
 		public string Userid
         {
@@ -380,7 +371,7 @@ using System.IO;
                         {
                             AvailableTime a = dataContext.AvailableTimes.Where(avt => avt.id == appid).First();
 
-                            mailBody = File.ReadAllText(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath + "\\emails\\confirm_template.html");
+                            mailBody = File.ReadAllText(Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath, "emails", "confirm_template.html"));
                             mailBody = mailBody.Replace("{details}", HiddenTextDetails.Value);
                             mailBody = mailBody.Replace("{professional}", a.Professional.firstname + " " + a.Professional.lastname);
                             mailBody = mailBody.Replace("{practice}", a.Professional.Account.name);
@@ -403,7 +394,7 @@ using System.IO;
                             }
                             catch { }
 
-                            mailBody = File.ReadAllText(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath + "\\emails\\appointment_template.html");
+                            mailBody = File.ReadAllText(Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath, "emails", "appointment_template.html"));
                             string details = "<p>" + useracnt.firstname + " " + useracnt.lastname + " made an appointment for " + HiddenTextDetails.Value + "</p>";
                             details += "<p>Email: " + useracnt.email + "<br/>Phone: " + useracnt.phone + "</p>";
                             if (pettypecat != "")
