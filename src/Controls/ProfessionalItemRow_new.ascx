@@ -55,9 +55,9 @@
                     <asp:ImageButton ID="LinkConfirm" runat="server" AlternateText="Confirm" OnClick="LinkConfirm_Click" />
                 </asp:Panel>
                 <asp:ImageButton ID="LinkClose" runat="server" AlternateText="Close" OnClick="LinkClose_Click" />
-                <asp:Button ID="Button1" runat="server" Text="Test" OnClick="Button1_Click" />
                 <asp:Label ID="LabelBookMsg" runat="server" CssClass="error" />
             </ContentTemplate>
         </asp:UpdatePanel>
     </div>
+    <asp:Button ID="Button1" runat="server" Text="Test" OnClick="Button1_Click" />
 </div>

@@ -106,8 +106,7 @@ namespace SqlServerStandIn
             if (top.Success)
                 sql = "SELECT " + sql.Substring(top.Length) + " LIMIT " + top.Groups[1].Value;
             // the id of an inserted row
-            sql = sql.Replace("\r\n\r\nSELECT CONVERT(Int,SCOPE_IDENTITY()) AS [value]", ";\nSELECT last_insert_rowid() AS [value]")
-                     .Replace("\n\nSELECT CONVERT(Int,SCOPE_IDENTITY()) AS [value]", ";\nSELECT last_insert_rowid() AS [value]");
+            sql = sql.Replace("\n\nSELECT CONVERT(Int,SCOPE_IDENTITY()) AS [value]", ";\nSELECT last_insert_rowid() AS [value]");
             inner.CommandText = sql;
         }
     }
