@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -64,8 +65,8 @@ namespace MyPetAppointments.Tests
 
         static int[] TimeIds(string page)
         {
-            return Regex.Matches(page, "BookTime\\((?:\"[^\"]*\",){4}(\\d+),[^>]*class|class=\"time\"[^>]*BookTime\\((?:\"[^\"]*\",){4}(\\d+),")
-                .Cast<Match>().Select(m => int.Parse(m.Groups[1].Value + m.Groups[2].Value)).ToArray();
+            return Regex.Matches(page, "class=\"time\"[^>]*BookTime\\((?:\"[^\"]*\",){4}(\\d+),")
+                .Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
         }
 
         static string[] To(string[] mails)
@@ -211,20 +212,16 @@ namespace MyPetAppointments.Tests
         {
             Browser browser = new Browser();
             browser.Get(One);
-            HttpResponseMessageAssert(browser.Post(new Dictionary<string, string>
+            HttpResponseMessage close = browser.Post(new Dictionary<string, string>
             {
                 { "__EVENTARGUMENT", "RefreshCalendar" }, { Row0 + "LinkClose.x", "1" }, { Row0 + "LinkClose.y", "1" }
-            }));
+            });
+            Assert.Equal(HttpStatusCode.Found, close.StatusCode);
+            Assert.Equal("/" + One, close.Headers.Location.OriginalString);
 
             browser.Get(One);
             browser.Post(new Dictionary<string, string> { { Row0 + "Button1", "Test" } });
             Assert.StartsWith("click works", browser.Page);
-        }
-
-        static void HttpResponseMessageAssert(System.Net.Http.HttpResponseMessage response)
-        {
-            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-            Assert.Equal("/" + One, response.Headers.Location.OriginalString);
         }
 
         [Fact]
