@@ -16,7 +16,7 @@ namespace MyPetAppointments.Tests
         const string Row1 = "RepeaterProfessionals$ctl01$Row$";
         static readonly DateTime Tomorrow = DateTime.Today.AddDays(1);
 
-        static Browser LogIn(string url, string row, int appId)
+        static Browser LogIn(string url, string row, int appId, string password = "secret")
         {
             Browser browser = new Browser();
             browser.Get(url);
@@ -24,7 +24,7 @@ namespace MyPetAppointments.Tests
             {
                 { row + "HiddenAppId", appId.ToString() },
                 { row + "PanelLoginRegister$LoginEmail", "bob@example.com" },
-                { row + "PanelLoginRegister$LoginPassword", "secret" },
+                { row + "PanelLoginRegister$LoginPassword", password },
                 { row + "PanelLoginRegister$ButtonLogin", "Log in" }
             });
             return browser;
@@ -136,15 +136,7 @@ namespace MyPetAppointments.Tests
         [Fact]
         public void RegisterAndLogInOpenTheBookingForm()
         {
-            Browser wrong = new Browser();
-            wrong.Get(List);
-            wrong.Post(new Dictionary<string, string>
-            {
-                { Row0 + "HiddenAppId", "1" },
-                { Row0 + "PanelLoginRegister$LoginEmail", "bob@example.com" },
-                { Row0 + "PanelLoginRegister$LoginPassword", "wrong" },
-                { Row0 + "PanelLoginRegister$ButtonLogin", "Log in" }
-            });
+            Browser wrong = LogIn(List, Row0, 1, "wrong");
             Assert.Contains("Wrong email or password.", wrong.Page);
             Assert.DoesNotContain(Row0 + "LinkConfirm", wrong.Page);
 
