@@ -68,6 +68,17 @@ namespace MyPetAppointments.Tests
             }
         }
 
+        /// <summary>How many handles on the database the site's process holds open.</summary>
+        public static int OpenDatabaseFiles()
+        {
+            ProcessStartInfo start = new ProcessStartInfo("bash", "-c \"ls -l /proc/$(pgrep -f '[a]pplications=/:" + Root + "/')/fd | grep -c Pet.db\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            return int.Parse(Process.Start(start).StandardOutput.ReadToEnd());
+        }
+
         /// <summary>The .eml files that the action makes the site write.</summary>
         public static string[] MailsFrom(Action action)
         {

@@ -16,14 +16,14 @@ namespace MyPetAppointments.Tests
         const string Row1 = "RepeaterProfessionals$ctl01$Row$";
         static readonly DateTime Tomorrow = DateTime.Today.AddDays(1);
 
-        static Browser LogIn(string url, string row, int appId, string password = "secret")
+        static Browser LogIn(string url, string row, int appId, string password = "secret", string email = "bob@example.com")
         {
             Browser browser = new Browser();
             browser.Get(url);
             browser.Post(new Dictionary<string, string>
             {
                 { row + "HiddenAppId", appId.ToString() },
-                { row + "PanelLoginRegister$LoginEmail", "bob@example.com" },
+                { row + "PanelLoginRegister$LoginEmail", email },
                 { row + "PanelLoginRegister$LoginPassword", password },
                 { row + "PanelLoginRegister$ButtonLogin", "Log in" }
             });
@@ -127,7 +127,9 @@ namespace MyPetAppointments.Tests
         [Fact]
         public void ProfessionalImageWritesThePhoto()
         {
+            int open = Site.OpenDatabaseFiles();
             byte[] photo = new Browser().GetBytes("ProfessionalImage.aspx?professionalid=1");
+            Assert.True(Site.OpenDatabaseFiles() <= open);
 
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, photo.Take(4));
             Assert.Equal(69, photo.Length);
@@ -143,7 +145,8 @@ namespace MyPetAppointments.Tests
             Browser registered = Register("reg@example.com", 1);
             Assert.Contains(Row0 + "LinkConfirm", registered.Page);
             Assert.Contains(",1,\"09:00AM, " + Tomorrow.ToString("dddd"), registered.Page);
-            Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM Accounts WHERE email = 'reg@example.com' AND notifyemail = 1"));
+            Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM Accounts WHERE email = 'reg@example.com' AND notifyemail = 1 AND password <> 'pw'"));
+            Assert.Contains(Row0 + "LinkConfirm", LogIn(List, Row0, 1, "pw", "reg@example.com").Page);
 
             Browser bob = LogIn(List, Row0, 1);
             Assert.Contains(Row0 + "LinkConfirm", bob.Page);
@@ -173,9 +176,13 @@ namespace MyPetAppointments.Tests
             Browser nia = Register("nia@example.com", 4);
             nia.Post(new Dictionary<string, string>
             {
-                { Row0 + "petNameTxtBox", "Fido" }, { Row0 + "petWeightTxtBox", "12" }, { Row0 + "dobTxtBox", "2021-01-02" }
+                { Row0 + "petNameTxtBox", "Fido" }, { Row0 + "petWeightTxtBox", "12" }, { Row0 + "dobTxtBox", "2021-01-02" },
+                { Row0 + "specialInstructionsTxtBox", "Fish & chips" }
             });
             string[] mails = Confirm(nia, Row0, "4");
+            string owner = mails.Single(m => m.Contains("To: anna@happypaws.example"));
+            Assert.Contains("Breed: Mixed", owner);
+            Assert.Contains("Fish &amp; chips", owner);
 
             Assert.Contains("Your appointment for the time 4 has been made.", nia.Page);
             Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM Appointments a JOIN Accounts u ON u.id = a.userid WHERE a.availabletimeid = 4 AND a.professionalid = 1 AND u.email = 'nia@example.com' AND a.petname = 'Fido'"));
@@ -184,17 +191,26 @@ namespace MyPetAppointments.Tests
             RefreshCalendar(nia);
             Assert.DoesNotContain(4, TimeIds(nia.Page));
             Assert.Contains(6, TimeIds(nia.Page));
+
+            Browser dan = Register("dan@example.com", 11);
+            dan.Post(new Dictionary<string, string> { { Row0 + "petNameTxtBox", "Bo" }, { Row0 + "petWeightTxtBox", "3" } });
+            Confirm(dan, Row0, "11");
+            Assert.Contains("Your appointment for the time 11 has been made.", dan.Page);
+            Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM Pets WHERE petname = 'Bo' AND dob IS NULL"));
+            Assert.Contains(Row0 + "LinkConfirm", LogIn(List, Row0, 11, "pw", "dan@example.com").Page);
         }
 
         [Fact]
         public void ConfirmOnTheProfessionalPageBooksMailsAndRemovesTheTime()
         {
             Browser bob = LogIn(One, Row0, 5);
+            bob.Post(new Dictionary<string, string> { { Row0 + "specialInstructionsTxtBox", "Fish & chips" } });
             string[] mails = Confirm(bob, Row0, "5");
 
             Assert.Contains("Your appointment for the time 5 has been made.", bob.Page);
             Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM Appointments WHERE availabletimeid = 5 AND userid = 4 AND petname = 'Tom'"));
             Assert.Equal(new[] { "anna@happypaws.example", "backup@mypetappointments.example", "bob@example.com" }, To(mails));
+            Assert.Contains("Fish &amp; chips", mails.Single(m => m.Contains("To: anna@happypaws.example")));
             RefreshCalendar(bob);
             Assert.DoesNotContain(5, TimeIds(bob.Page));
         }
@@ -223,6 +239,7 @@ namespace MyPetAppointments.Tests
             string[] mails = Confirm(bob, Row0, "9");
 
             Assert.Contains("Sorry, this time is no longer available.", bob.Page);
+            Assert.DoesNotContain("has been made", bob.Page);
             Assert.Equal(1, Site.Count("SELECT COUNT(*) FROM Appointments WHERE availabletimeid = 9"));
             Assert.Empty(mails);
         }

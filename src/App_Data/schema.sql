@@ -5,7 +5,7 @@ CREATE TABLE Accounts (id INTEGER PRIMARY KEY, name TEXT, firstname TEXT, lastna
   password TEXT, address1 TEXT, address2 TEXT, notifyemail BIT);
 CREATE TABLE Pets (id INTEGER PRIMARY KEY, userid INTEGER NOT NULL REFERENCES Accounts(id), petname TEXT,
   pettypeid INTEGER NOT NULL REFERENCES PetTypes(id), gender TEXT, breedid INTEGER NOT NULL REFERENCES Breeds(id),
-  weight DECIMAL NOT NULL, dob DATETIME NOT NULL);
+  weight DECIMAL NOT NULL, dob DATETIME);
 CREATE TABLE Professionals (id INTEGER PRIMARY KEY, accountid INTEGER NOT NULL REFERENCES Accounts(id),
   firstname TEXT, lastname TEXT, notifyemail BIT, image BLOB);
 CREATE TABLE AvailableTimes (id INTEGER PRIMARY KEY, professionalid INTEGER NOT NULL REFERENCES Professionals(id),

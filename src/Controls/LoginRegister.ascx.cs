@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Web.UI.WebControls;
 
 namespace ASP
@@ -26,7 +27,7 @@ namespace ASP
             using (PetDataContext dataContext = new PetDataContext())
             {
                 Account account = dataContext.Accounts.FirstOrDefault(a => a.email == LoginEmail.Text.Trim());
-                if (account == null || account.password != LoginPassword.Text)
+                if (account == null || account.password != Hash(LoginPassword.Text, account.password))
                     LabelLoginMsg.Text = "Wrong email or password.";
                 else
                     LogOn(account);
@@ -43,13 +44,27 @@ namespace ASP
                     lastname = RegisterLastName.Text.Trim(),
                     email = RegisterEmail.Text.Trim(),
                     phone = RegisterPhone.Text.Trim(),
-                    password = RegisterPassword.Text,
+                    password = Hash(RegisterPassword.Text, null),
                     notifyemail = true
                 };
                 dataContext.Accounts.InsertOnSubmit(account);
                 dataContext.SubmitChanges();
                 LogOn(account);
             }
+        }
+
+        /// <summary>
+        /// The password's PBKDF2 hash as "salt:hash", with the salt of stored (a hash of this form), or a new one.
+        /// </summary>
+        private static string Hash(string password, string stored)
+        {
+            byte[] salt = new byte[16];
+            if (stored == null)
+                RandomNumberGenerator.Create().GetBytes(salt);
+            else
+                salt = Convert.FromBase64String(stored.Split(':')[0]);
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, 10000, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
         }
 
         private void LogOn(Account account)

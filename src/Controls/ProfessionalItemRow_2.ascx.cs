@@ -282,7 +282,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                 petNameTxtBox.ReadOnly = true;
                 petWeightTxtBox.Text = result.weight.ToString();
                 petWeightTxtBox.ReadOnly = true;
-                dobTxtBox.Text = DateTime.Parse(result.dob.ToString()).ToShortDateString();
+                dobTxtBox.Text = String.Format("{0:d}", result.dob);
                 dobTxtBox.ReadOnly = true;
                 if (petTypeDropDown.Items.Count > 0)
                 {
@@ -296,6 +296,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                 }
             }
         }
+        dataContext.Dispose();
     }
 
     private void loadpetdata()
@@ -309,7 +310,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             petNameTxtBox.ReadOnly = true;
             petWeightTxtBox.Text = result.weight.ToString();
             petWeightTxtBox.ReadOnly = true;
-            dobTxtBox.Text = DateTime.Parse(result.dob.ToString()).ToShortDateString();
+            dobTxtBox.Text = String.Format("{0:d}", result.dob);
             dobTxtBox.ReadOnly = true;
             if (petTypeDropDown.Items.Count > 0)
             {
@@ -490,7 +491,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     gender = petGenderDropDown.SelectedValue,
                     breedid = int.Parse(breedTxtBox.SelectedValue),
                     weight = decimal.Parse(petWeightTxtBox.Text),
-                    dob = DateTime.Parse(dobTxtBox.Text)
+                    dob = petDate
                 };
                 dataContext.Pets.InsertOnSubmit(pet);
                 dataContext.SubmitChanges();
@@ -554,10 +555,10 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     if (petType != "")
                         bodyDetails += "<p>Pet Name: " + petNameTxtBox.Text + " <br />Pet type: " + petType ;
                     bodyDetails += "<br />Pet Weight: " + petWeightTxtBox.Text + " <br />Pet Gender: " + petGenderDropDown.SelectedValue;
-                    bodyDetails += "<br />Breed: " + breedTxtBox.Text + " <br />Pet Temperament: " + temperamentTxtBox.Text;
+                    bodyDetails += "<br />Breed: " + breedTxtBox.SelectedItem.Text + " <br />Pet Temperament: " + temperamentTxtBox.Text;
                     bodyDetails += "<br />Pet date of birth: " + dobTxtBox.Text + "</p>";
                     if(petSpecialInstructions.Trim() != "")
-                        bodyDetails += "<p>Special instructions: <br/>" + petSpecialInstructions.Replace("\n", "<br/>") + ".</p>";
+                        bodyDetails += "<p>Special instructions: <br/>" + HttpUtility.HtmlEncode(petSpecialInstructions).Replace("\n", "<br/>") + ".</p>";
                     txtMailMessage = txtMailMessage.Replace("{details}", bodyDetails);
 
                     sendTo = new MailAddress(availableTime.Professional.Account.email);
@@ -614,6 +615,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             else
             {
                 LabelBookMsg.Text = results.errormsg;
+                return;
             }
         }
 

@@ -190,7 +190,7 @@ using System.IO;
                     petNameTxtBox.ReadOnly = true;
                     petWeightTxtBox.Text = pet.weight.ToString();
                     petWeightTxtBox.ReadOnly = true;
-                    dobTxtBox.Text = DateTime.Parse(pet.dob.ToString()).ToShortDateString();
+                    dobTxtBox.Text = String.Format("{0:d}", pet.dob);
                     dobTxtBox.ReadOnly = true;
                     if (petTypeDropDown.Items.Count > 0)
                     {
@@ -204,6 +204,7 @@ using System.IO;
                     }
                 }
             }
+            dataContext.Dispose();
         }
 
         private void loadpetdata()
@@ -217,7 +218,7 @@ using System.IO;
                 petNameTxtBox.ReadOnly = true;
                 petWeightTxtBox.Text = mypet.weight.ToString();
                 petWeightTxtBox.ReadOnly = true;
-                dobTxtBox.Text = DateTime.Parse(mypet.dob.ToString()).ToShortDateString();
+                dobTxtBox.Text = String.Format("{0:d}", mypet.dob);
                 dobTxtBox.ReadOnly = true;
                 if (petTypeDropDown.Items.Count > 0)
                 {
@@ -404,7 +405,7 @@ using System.IO;
                             if (specialInstructions.Trim() != "")
                             {
                                 details += "<p>Special instructions: <br/>"
-                                    + specialInstructions.Replace("\n", "<br/>") + ".</p>";
+                                    + HttpUtility.HtmlEncode(specialInstructions).Replace("\n", "<br/>") + ".</p>";
                             }
                             mailBody = mailBody.Replace("{details}", details);
                             MailAddress toOwner = new MailAddress(a.Professional.Account.email);

@@ -9,9 +9,17 @@ using System.Data.Linq.Mapping;
 /// </summary>
 public class PetDataContext : DataContext
 {
+    private readonly DbConnection connection;
+
     public PetDataContext()
-        : base(Open())
+        : this(Open())
     {
+    }
+
+    private PetDataContext(DbConnection connection)
+        : base(connection)
+    {
+        this.connection = connection;
     }
 
     private static DbConnection Open()
@@ -21,6 +29,14 @@ public class PetDataContext : DataContext
         connection.ConnectionString = settings.ConnectionString;
         connection.Open();
         return connection;
+    }
+
+    /// <summary>Closes the connection that Open gave this context; a DataContext leaves a connection it was handed open.</summary>
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+            connection.Dispose();
+        base.Dispose(disposing);
     }
 
     public Table<VisitReason> VisitReasons { get { return GetTable<VisitReason>(); } }
@@ -65,7 +81,7 @@ public class Pet
     [Column] public string gender { get; set; }
     [Column] public int breedid { get; set; }
     [Column] public decimal weight { get; set; }
-    [Column] public DateTime dob { get; set; }
+    [Column] public DateTime? dob { get; set; }
 }
 
 [Table(Name = "Accounts")]

@@ -22,7 +22,7 @@ public class userprofileservice
         MailAddress admin = new MailAddress(ConfigurationManager.AppSettings["AdminMailAddress"],
                                             ConfigurationManager.AppSettings["AdminMailAddressName"]);
         MailMessage mailMessage = new MailMessage(admin, admin);
-        mailMessage.Subject = "MyPetAppointments error: " + ex.Message;
+        mailMessage.Subject = "MyPetAppointments error: " + ex.Message.Replace('\r', ' ').Replace('\n', ' ');
         mailMessage.Body = ex.ToString();
         new SmtpClient().Send(mailMessage);
     }

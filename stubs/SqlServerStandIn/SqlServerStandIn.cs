@@ -1,6 +1,7 @@
 // Stand-in for SQL Server (System.Data.SqlClient), which cannot be had here: an ADO.NET provider that hands
 // every command to SQLite through Mono's own Mono.Data.Sqlite provider, after rewriting the few pieces of
 // T-SQL that LINQ to SQL sends and SQLite does not speak.
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text.RegularExpressions;
@@ -17,6 +18,7 @@ namespace SqlServerStandIn
     public class Connection : DbConnection
     {
         internal readonly DbConnection Inner = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection();
+        internal readonly List<DbCommand> Commands = new List<DbCommand>();
 
         public override string ConnectionString { get { return Inner.ConnectionString; } set { Inner.ConnectionString = value; } }
         public override string Database { get { return Inner.Database; } }
@@ -25,7 +27,8 @@ namespace SqlServerStandIn
         public override ConnectionState State { get { return Inner.State; } }
         public override void ChangeDatabase(string databaseName) { Inner.ChangeDatabase(databaseName); }
         public override void Open() { Inner.Open(); }
-        public override void Close() { Inner.Close(); }
+        // SQLite keeps the file open while a command of the connection is undisposed; SQL Server's Close ends them all.
+        public override void Close() { Commands.ForEach(c => c.Dispose()); Commands.Clear(); Inner.Close(); }
         protected override DbCommand CreateDbCommand() { return new Command { Connection = this }; }
 
         // LINQ to SQL checks that the transaction's Connection is the connection it was handed.
@@ -36,7 +39,7 @@ namespace SqlServerStandIn
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) Inner.Dispose();
+            if (disposing) { Close(); Inner.Dispose(); }
             base.Dispose(disposing);
         }
     }
@@ -74,6 +77,7 @@ namespace SqlServerStandIn
             {
                 connection = (Connection)value;
                 inner = connection.Inner.CreateCommand();
+                connection.Commands.Add(inner);
             }
         }
 
