@@ -27,7 +27,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
     protected Label professionalDescription;
     protected RadioButton rdb_newclient;
     protected RadioButton rdb_oldclient;
-    protected HtmlGenericControl visited_befoe;
+    protected HtmlGenericControl visited_before;
     protected Repeater RepeaterFields;
     protected HtmlGenericControl LiteralDetails;
     protected ASP.controls_loginregister_ascx PanelLoginRegister;
@@ -42,7 +42,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
     protected HtmlGenericControl petTypePanel;
     protected TextBox specialInstructionsTxtBox;
     protected HtmlGenericControl petSpecialInstructionsPanel;
-    protected HtmlGenericControl ctrl_containaer;
+    protected HtmlGenericControl ctrl_container;
     protected UpdatePanel UpdatePanel1;
     protected ImageButton LinkConfirm;
     protected ImageButton LinkClose;
@@ -363,19 +363,19 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             //kick out days that are in the SkipDays list
             var resultsProFiltered = results.Where(d => !SkipDays.Contains(d.date.DayOfWeek)).Take(7);
             
-            foreach (var resulProfDay in resultsProFiltered)
+            foreach (var resultProfDay in resultsProFiltered)
             {
                 if (item.calendar != null)
                 {
-                    var tmpDay = item.calendar.FirstOrDefault(c => c.date == resulProfDay.date);
+                    var tmpDay = item.calendar.FirstOrDefault(c => c.date == resultProfDay.date);
 
                     if (tmpDay != null)
-                        resulProfDay.AvailableTimes = tmpDay.AvailableTimes;
+                        resultProfDay.AvailableTimes = tmpDay.AvailableTimes;
                     else
-                        resulProfDay.AvailableTimes = null;
+                        resultProfDay.AvailableTimes = null;
                 }
                 else
-                    resulProfDay.AvailableTimes = null;
+                    resultProfDay.AvailableTimes = null;
             }
             if (resultsProFiltered == null || !resultsProFiltered.Any(pd => pd.AvailableTimes != null && pd.AvailableTimes.Length > 0))
             {
@@ -414,9 +414,9 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             {
                 double rating = reviews.Select(r => new { Rating = (r.RatingRecommend.Value + r.RatingWaitTime.Value) / 2 })
                     .Sum(r => r.Rating);
-                double avarageRating = rating / reviews.Count();
+                double averageRating = rating / reviews.Count();
 
-                OverallRating.CurrentRating = Convert.ToInt32(Math.Ceiling(avarageRating));
+                OverallRating.CurrentRating = Convert.ToInt32(Math.Ceiling(averageRating));
             }
             else
             {
@@ -623,8 +623,8 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
         LiteralDetails.InnerText = "Your appointment for " + HiddenTextDetails.Value + " has been made. " +
                                     "You will receive a confirmation email shortly.";
         LinkConfirm.Visible = false;
-        ctrl_containaer.Visible = false;
-        visited_befoe.Visible = false;
+        ctrl_container.Visible = false;
+        visited_before.Visible = false;
         LinkClose.Visible = true;
     }
 

@@ -33,11 +33,11 @@
                 <p id="LiteralDetails" runat="server"></p>
                 <uc:LoginRegister ID="PanelLoginRegister" runat="server" OnLoggedOn="LoginRegister_LoggedOn" />
                 <asp:Panel ID="PanelLoggedOn" runat="server">
-                    <div id="visited_befoe" runat="server">Have you been to this practice before?
+                    <div id="visited_before" runat="server">Have you been to this practice before?
                         <asp:RadioButton ID="rdb_newclient" runat="server" GroupName="visited" Text="No, I am a new client" Checked="true" />
                         <asp:RadioButton ID="rdb_oldclient" runat="server" GroupName="visited" Text="Yes" />
                     </div>
-                    <div id="ctrl_containaer" runat="server">
+                    <div id="ctrl_container" runat="server">
                         <div id="petTypePanel" runat="server">
                             Pet <asp:TextBox ID="petNameTxtBox" runat="server" />
                             <asp:DropDownList ID="ddlpetnames" runat="server" DataTextField="petname" DataValueField="id" AutoPostBack="true" OnSelectedIndexChanged="ddlpet_names_selectindexchanged" />

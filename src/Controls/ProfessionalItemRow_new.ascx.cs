@@ -259,22 +259,22 @@ using System.IO;
                 DateTime finish = start.AddDays(7 + SkipDays.Length * (SkipDays.Length + 1));
                 ProfessionalDay[] calendar = new PetService().GetProfessionalCalendarAvailable(item.id, start, finish);
                 // select the next 7 days that are not skipped
-                var rproCalendar = from d in calendar where !SkipDays.Contains(d.date.DayOfWeek) select d;
+                var filteredCalendar = from d in calendar where !SkipDays.Contains(d.date.DayOfWeek) select d;
 
-                var result = (from d in rproCalendar select d).Take(7);
+                var result = (from d in filteredCalendar select d).Take(7);
 
-                foreach (var resulProfDay in result)
+                foreach (var resultProfDay in result)
                 {
                     if (item.calendar != null)
                     {
-                        ProfessionalDay rproCalDay = item.calendar.FirstOrDefault(c => c.date == resulProfDay.date);
-                        if (rproCalDay != null)
-                            resulProfDay.AvailableTimes = rproCalDay.AvailableTimes;
+                        ProfessionalDay itemCalDay = item.calendar.FirstOrDefault(c => c.date == resultProfDay.date);
+                        if (itemCalDay != null)
+                            resultProfDay.AvailableTimes = itemCalDay.AvailableTimes;
                         else
-                            resulProfDay.AvailableTimes = null;
+                            resultProfDay.AvailableTimes = null;
                     }
                     else
-                        resulProfDay.AvailableTimes = null;
+                        resultProfDay.AvailableTimes = null;
                 }
 
 
@@ -359,7 +359,7 @@ using System.IO;
 
                         LabelBookingTitle.InnerText = "Confirmation";
                         LiteralDetails.InnerText = "Your appointment for " + HiddenTextDetails.Value + " has been made. You will receive a confirmation email shortly.";
-                        visited_befoe.Visible =  LinkConfirm.Visible = false;
+                        visited_before.Visible =  LinkConfirm.Visible = false;
                         petTypePanel.Visible = false;
                         petSpecialInstructionsPanel.Visible = false;
                         LinkClose.Visible = true;
