@@ -161,13 +161,13 @@ namespace MyPetAppointments.Tests
             Assert.Equal("1", fields[Row0 + "ddlpetnames"]);
             Assert.Equal("4.5", fields[Row0 + "petWeightTxtBox"]);
             Assert.Equal("2", fields[Row0 + "petTypeDropDown"]);
-            Assert.False(fields.ContainsKey(Row0 + "breedTxtBox")); // a cat has no breed to choose
+            Assert.False(fields.ContainsKey(Row0 + "breedDropDown")); // a cat has no breed to choose
 
             bob.Post(new Dictionary<string, string> { { "__EVENTTARGET", Row0 + "ddlpetnames" }, { Row0 + "ddlpetnames", "2" } });
             fields = Browser.Fields(bob.Page);
             Assert.Equal("30", fields[Row0 + "petWeightTxtBox"]);
             Assert.Equal("1", fields[Row0 + "petTypeDropDown"]);
-            Assert.Equal("2", fields[Row0 + "breedTxtBox"]);
+            Assert.Equal("2", fields[Row0 + "breedDropDown"]);
         }
 
         [Fact]

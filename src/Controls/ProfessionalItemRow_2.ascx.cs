@@ -36,7 +36,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
     protected TextBox petWeightTxtBox;
     protected DropDownList petTypeDropDown;
     protected DropDownList petGenderDropDown;
-    protected DropDownList breedTxtBox;
+    protected DropDownList breedDropDown;
     protected TextBox temperamentTxtBox;
     protected TextBox dobTxtBox;
     protected HtmlGenericControl petTypePanel;
@@ -229,8 +229,8 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
 
             petTypeDropDown.DataSource = dataContext.PetTypes;
             petTypeDropDown.DataBind();
-            breedTxtBox.DataSource = dataContext.Breeds;
-            breedTxtBox.DataBind();
+            breedDropDown.DataSource = dataContext.Breeds;
+            breedDropDown.DataBind();
 
 
         }
@@ -288,11 +288,11 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                 {
                     petTypeDropDown.ClearSelection();
                     petTypeDropDown.Items.FindByValue((result.pettypeid).ToString()).Selected = true;
-                    breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
+                    breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
                     petGenderDropDown.ClearSelection();
                     petGenderDropDown.Items.FindByValue(result.gender).Selected = true;
-                    breedTxtBox.ClearSelection();
-                    breedTxtBox.Items.FindByValue((result.breedid).ToString()).Selected = true;
+                    breedDropDown.ClearSelection();
+                    breedDropDown.Items.FindByValue((result.breedid).ToString()).Selected = true;
                 }
             }
         }
@@ -316,11 +316,11 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             {
                 petTypeDropDown.ClearSelection();
                 petTypeDropDown.Items.FindByValue((result.pettypeid).ToString()).Selected = true;
-                breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
+                breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
                 petGenderDropDown.ClearSelection();
                 petGenderDropDown.Items.FindByValue(result.gender).Selected = true;
-                breedTxtBox.ClearSelection();
-                breedTxtBox.Items.FindByValue((result.breedid).ToString()).Selected = true;
+                breedDropDown.ClearSelection();
+                breedDropDown.Items.FindByValue((result.breedid).ToString()).Selected = true;
             }
         }
     }
@@ -489,7 +489,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     petname = petNameTxtBox.Text,
                     pettypeid = int.Parse(petTypeDropDown.SelectedValue),
                     gender = petGenderDropDown.SelectedValue,
-                    breedid = int.Parse(breedTxtBox.SelectedValue),
+                    breedid = int.Parse(breedDropDown.SelectedValue),
                     weight = decimal.Parse(petWeightTxtBox.Text),
                     dob = petDate
                 };
@@ -504,7 +504,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                                 petNameTxtBox.Text,
                                 petWeightTxtBox.Text,
                                 petGenderDropDown.SelectedItem.Text,
-                                breedTxtBox.SelectedItem.Text,
+                                breedDropDown.SelectedItem.Text,
                                 temperamentTxtBox.Text,
                                 petDate,
                                  rdb_newclient.Checked
@@ -555,7 +555,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     if (petType != "")
                         bodyDetails += "<p>Pet Name: " + petNameTxtBox.Text + " <br />Pet type: " + petType ;
                     bodyDetails += "<br />Pet Weight: " + petWeightTxtBox.Text + " <br />Pet Gender: " + petGenderDropDown.SelectedValue;
-                    bodyDetails += "<br />Breed: " + breedTxtBox.SelectedItem.Text + " <br />Pet Temperament: " + temperamentTxtBox.Text;
+                    bodyDetails += "<br />Breed: " + breedDropDown.SelectedItem.Text + " <br />Pet Temperament: " + temperamentTxtBox.Text;
                     bodyDetails += "<br />Pet date of birth: " + dobTxtBox.Text + "</p>";
                     if(petSpecialInstructions.Trim() != "")
                         bodyDetails += "<p>Special instructions: <br/>" + HttpUtility.HtmlEncode(petSpecialInstructions).Replace("\n", "<br/>") + ".</p>";
@@ -674,7 +674,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
     }
     protected void petTypeDropDown_OnSelectedIndexChanged(object sender, EventArgs e)
     {
-        breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
+        breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
     }
 
     protected void ddlpet_names_selectindexchanged(object sender, EventArgs e)

@@ -42,7 +42,7 @@
                             Pet <asp:TextBox ID="petNameTxtBox" runat="server" />
                             <asp:DropDownList ID="ddlpetnames" runat="server" DataTextField="petname" DataValueField="id" AutoPostBack="true" OnSelectedIndexChanged="ddlpet_names_selectindexchanged" />
                             Type <asp:DropDownList ID="petTypeDropDown" runat="server" DataTextField="name" DataValueField="id" AutoPostBack="true" OnSelectedIndexChanged="petTypeDropDown_OnSelectedIndexChanged" />
-                            Breed <asp:DropDownList ID="breedTxtBox" runat="server" DataTextField="name" DataValueField="id" />
+                            Breed <asp:DropDownList ID="breedDropDown" runat="server" DataTextField="name" DataValueField="id" />
                             Gender <asp:DropDownList ID="petGenderDropDown" runat="server"><asp:ListItem Value="M" Text="Male" /><asp:ListItem Value="F" Text="Female" /></asp:DropDownList>
                             Weight <asp:TextBox ID="petWeightTxtBox" runat="server" />
                             Date of birth <asp:TextBox ID="dobTxtBox" runat="server" />

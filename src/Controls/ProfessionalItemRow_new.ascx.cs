@@ -146,8 +146,8 @@ using System.IO;
 
                 petTypeDropDown.DataSource = dataContext.PetTypes;
                 petTypeDropDown.DataBind();
-                breedTxtBox.DataSource = dataContext.Breeds;
-                breedTxtBox.DataBind();
+                breedDropDown.DataSource = dataContext.Breeds;
+                breedDropDown.DataBind();
             }
             loadpetnames();
         }
@@ -196,11 +196,11 @@ using System.IO;
                     {
                         petTypeDropDown.ClearSelection();
                         petTypeDropDown.Items.FindByValue(pet.pettypeid.ToString()).Selected = true;
-                        breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
+                        breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
                         petGenderDropDown.ClearSelection();
                         petGenderDropDown.Items.FindByValue(pet.gender).Selected = true;
-                        breedTxtBox.ClearSelection();
-                        breedTxtBox.Items.FindByValue(pet.breedid.ToString()).Selected = true;
+                        breedDropDown.ClearSelection();
+                        breedDropDown.Items.FindByValue(pet.breedid.ToString()).Selected = true;
                     }
                 }
             }
@@ -224,11 +224,11 @@ using System.IO;
                 {
                     petTypeDropDown.ClearSelection();
                     petTypeDropDown.Items.FindByValue(mypet.pettypeid.ToString()).Selected = true;
-                    breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
+                    breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
                     petGenderDropDown.ClearSelection();
                     petGenderDropDown.Items.FindByValue(mypet.gender).Selected = true;
-                    breedTxtBox.ClearSelection();
-                    breedTxtBox.Items.FindByValue(mypet.breedid.ToString()).Selected = true;
+                    breedDropDown.ClearSelection();
+                    breedDropDown.Items.FindByValue(mypet.breedid.ToString()).Selected = true;
                 }
 
             }
@@ -351,7 +351,7 @@ using System.IO;
                     petname = ddlpetnames.Visible ? (ddlpetnames.SelectedItem.Text) : petNameTxtBox.Text.Trim();
 
                     BookingResult bookingResult = new PetService().BookAppointments_new(appid, userid, new int[] { resid },
-                       pettypecat, specialInstructions, petname, petWeightTxtBox.Text.Trim(), petGenderDropDown.SelectedItem.Text, breedTxtBox.SelectedItem.Text,
+                       pettypecat, specialInstructions, petname, petWeightTxtBox.Text.Trim(), petGenderDropDown.SelectedItem.Text, breedDropDown.SelectedItem.Text,
                        temperamentTxtBox.Text.Trim(), DateTime.Now, rdb_newclient.Checked);
 
                     if (bookingResult.success)
@@ -488,7 +488,7 @@ using System.IO;
 
         protected void petTypeDropDown_OnSelectedIndexChanged(Object sender, EventArgs e)
         {
-            breedTxtBox.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
+            breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
         }
         protected void Button1_Click(object sender, EventArgs e)
         {
