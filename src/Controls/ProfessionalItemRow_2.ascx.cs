@@ -458,7 +458,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
     protected void LinkConfirm_Click(object sender, EventArgs e)
     {
         int appid = int.Parse(HiddenAppId.Value);
-        int cs = ReasonID;
+        int resid = ReasonID;
         LiteralDetails.InnerText = HiddenTextDetails.Value;
 
         //user has to provide full pet details
@@ -469,7 +469,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
         {
             //get the user information
 
-            Account result = dataContext.Accounts.Where(a => a.id == int.Parse(Session["petlog"].ToString())).First();
+            Account account = dataContext.Accounts.Where(a => a.id == int.Parse(Session["petlog"].ToString())).First();
 
             string petType = "";
             string petSpecialInstructions = "";
@@ -497,8 +497,8 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                 dataContext.SubmitChanges();
             }
 
-            BookingResult results = new PetService().BookAppointments_new(appid, int.Parse(Session["petlog"].ToString()),
-                                new int[] { cs }, 
+            BookingResult bookingResult = new PetService().BookAppointments_new(appid, int.Parse(Session["petlog"].ToString()),
+                                new int[] { resid }, 
                                 petType, //pet type
                                 petSpecialInstructions, //special instructions
                                 petNameTxtBox.Text,
@@ -510,7 +510,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                                  rdb_newclient.Checked
 
                                 );
-            if (results.success)
+            if (bookingResult.success)
             {
                 SmtpClient client = new SmtpClient();
                 MailAddress sentFrom = new MailAddress("info@bookingsite.example", "MyPetAppointments");
@@ -523,10 +523,10 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     txtMailMessage = txtMailMessage.Replace("{details}", HiddenTextDetails.Value)
                                .Replace("{professional}", availableTime.Professional.firstname + " " + availableTime.Professional.lastname)
                               .Replace("{practice}", availableTime.Professional.Account.name)
-                              .Replace("{firstname}", result.firstname)
-                              .Replace("{isnewcustomer}", result.firstname + " " + result.lastname + (rdb_newclient.Checked == true ? " is a new customer." : " is an existing customer.")); ;
+                              .Replace("{firstname}", account.firstname)
+                              .Replace("{isnewcustomer}", account.firstname + " " + account.lastname + (rdb_newclient.Checked == true ? " is a new customer." : " is an existing customer.")); ;
 
-                    MailAddress sendTo = new MailAddress(result.email);
+                    MailAddress sendTo = new MailAddress(account.email);
                     MailMessage mailMessage = new MailMessage(sentFrom, sendTo) {
                                                                     Subject = "Your appointment at bookingsite.example",
                                                                     IsBodyHtml = true,
@@ -536,9 +536,9 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     //Added notification control for customer email
                     try
                     {
-                        if (result.notifyemail != null)
+                        if (account.notifyemail != null)
                         {
-                            if (result.notifyemail == true)
+                            if (account.notifyemail == true)
                                 client.Send(mailMessage);
                         }
                     }
@@ -549,9 +549,9 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                     //email to professional
                     txtMailMessage = File.ReadAllText(HttpContext.Current.Server.MapPath("~/emails/appointment_template.html"));
 
-                    string bodyDetails = "<p>" + result.firstname + " " + result.lastname +
+                    string bodyDetails = "<p>" + account.firstname + " " + account.lastname +
                         " made an appointment for " + HiddenTextDetails.Value + "</p>";
-                    bodyDetails += "<p>Email: " + result.email + "<br/>Phone: " + result.phone + "</p>";
+                    bodyDetails += "<p>Email: " + account.email + "<br/>Phone: " + account.phone + "</p>";
                     if (petType != "")
                         bodyDetails += "<p>Pet Name: " + petNameTxtBox.Text + " <br />Pet type: " + petType ;
                     bodyDetails += "<br />Pet Weight: " + petWeightTxtBox.Text + " <br />Pet Gender: " + petGenderDropDown.SelectedValue;
@@ -614,7 +614,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             }
             else
             {
-                LabelBookMsg.Text = results.errormsg;
+                LabelBookMsg.Text = bookingResult.errormsg;
                 return;
             }
         }
@@ -630,20 +630,20 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
 
     protected string GetDuration(int m)
     {
-        var minutes = "";
+        var duration = "";
 
         if (m > 30)
         {
-            minutes += (m / 60) + " hr";
+            duration += (m / 60) + " hr";
         }
         if ((m % 60) == 30)
         {
-            if (minutes != "")
-                minutes = minutes + " ";
-            minutes += "30 min";
+            if (duration != "")
+                duration = duration + " ";
+            duration += "30 min";
         }
 
-        return minutes;
+        return duration;
     }
 
     protected void LoginRegister_LoggedOn(object sender, EventArgs e)

@@ -30,7 +30,7 @@ using System.IO;
             {
 
                 if (ViewState["startTime"] == null) return DateTime.Parse("00:00 AM");
-                return ((DateTime)ViewState["startTime"]);
+                return (DateTime)ViewState["startTime"];
             }
             set
             {
@@ -42,7 +42,7 @@ using System.IO;
             get
             {
                 if (ViewState["endTime"] == null) return DateTime.Parse("23:59 PM");
-                return ((DateTime)ViewState["endTime"]);
+                return (DateTime)ViewState["endTime"];
             }
             set
             {
@@ -103,7 +103,7 @@ using System.IO;
             get
             {
                 using (PetDataContext dc = new PetDataContext())
-                    return (dc.VisitReasons.First(vr => vr.id == ReasonID).name);
+                    return dc.VisitReasons.First(vr => vr.id == ReasonID).name;
             }
         }
         public DayOfWeek[] SkipDays
@@ -261,7 +261,7 @@ using System.IO;
                 // select the next 7 days that are not skipped
                 var filteredCalendar = from d in calendar where !SkipDays.Contains(d.date.DayOfWeek) select d;
 
-                var result = (from d in filteredCalendar select d).Take(7);
+                var result = filteredCalendar.Take(7);
 
                 foreach (var resultProfDay in result)
                 {
@@ -341,14 +341,12 @@ using System.IO;
                 {
                     int userid = int.Parse(Session["petlog"].ToString());
                     Account useracnt = dataContext.Accounts.First(a => a.id == userid);
-                    string pettypecat = "";
+                    string pettypecat = petTypeDropDown.SelectedItem.Text;
                     string specialInstructions = "";
-                    pettypecat = petTypeDropDown.SelectedItem.Text;
                     if (specialInstructionsTxtBox.Text.Trim() != "")
                         specialInstructions = specialInstructionsTxtBox.Text.Trim();
 
-                    string petname;
-                    petname = ddlpetnames.Visible ? (ddlpetnames.SelectedItem.Text) : petNameTxtBox.Text.Trim();
+                    string petname = ddlpetnames.Visible ? ddlpetnames.SelectedItem.Text : petNameTxtBox.Text.Trim();
 
                     BookingResult bookingResult = new PetService().BookAppointments_new(appid, userid, new int[] { resid },
                        pettypecat, specialInstructions, petname, petWeightTxtBox.Text.Trim(), petGenderDropDown.SelectedItem.Text, breedDropDown.SelectedItem.Text,
@@ -477,7 +475,7 @@ using System.IO;
             {
                 time = dataContext.AvailableTimes.First(a => a.id == appid).start;
             }
-            System.Web.UI.ScriptManager.RegisterStartupScript(PanelLoggedOn, typeof(Controls_ProfessionalItemRow_new), "Popup", "BookTime(\"" + dialogBook.ClientID + "\",\"" + HiddenAppId.ClientID + "\",\"" + LiteralDetails.ClientID + "\",\"" + HiddenTextDetails.ClientID + "\"," + appid + ",\"" + time.ToString("hh:mmtt, dddd, MMMM dd, yyyy") + "\",\"" + this.Userid + "\");", true);
+            ScriptManager.RegisterStartupScript(PanelLoggedOn, typeof(Controls_ProfessionalItemRow_new), "Popup", "BookTime(\"" + dialogBook.ClientID + "\",\"" + HiddenAppId.ClientID + "\",\"" + LiteralDetails.ClientID + "\",\"" + HiddenTextDetails.ClientID + "\"," + appid + ",\"" + time.ToString("hh:mmtt, dddd, MMMM dd, yyyy") + "\",\"" + this.Userid + "\");", true);
         }
 
         protected void ddlpet_names_selectindexchanged(object sender, EventArgs e)
