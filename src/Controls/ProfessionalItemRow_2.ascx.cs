@@ -66,22 +66,6 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
 
     #region Properties.
 
-    protected System.Web.Profile.DefaultProfile Profile
-    {
-        get
-        {
-            return (System.Web.Profile.DefaultProfile)Context.Profile;
-        }
-    }
-
-    protected System.Web.HttpApplication ApplicationInstance
-    {
-        get
-        {
-            return Context.ApplicationInstance;
-        }
-    }
-
     public string Userid
     {
         get
@@ -287,12 +271,12 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                 if (petTypeDropDown.Items.Count > 0)
                 {
                     petTypeDropDown.ClearSelection();
-                    petTypeDropDown.Items.FindByValue((result.pettypeid).ToString()).Selected = true;
-                    breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
+                    petTypeDropDown.Items.FindByValue(result.pettypeid.ToString()).Selected = true;
+                    breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
                     petGenderDropDown.ClearSelection();
                     petGenderDropDown.Items.FindByValue(result.gender).Selected = true;
                     breedDropDown.ClearSelection();
-                    breedDropDown.Items.FindByValue((result.breedid).ToString()).Selected = true;
+                    breedDropDown.Items.FindByValue(result.breedid.ToString()).Selected = true;
                 }
             }
         }
@@ -315,12 +299,12 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
             if (petTypeDropDown.Items.Count > 0)
             {
                 petTypeDropDown.ClearSelection();
-                petTypeDropDown.Items.FindByValue((result.pettypeid).ToString()).Selected = true;
-                breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
+                petTypeDropDown.Items.FindByValue(result.pettypeid.ToString()).Selected = true;
+                breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
                 petGenderDropDown.ClearSelection();
                 petGenderDropDown.Items.FindByValue(result.gender).Selected = true;
                 breedDropDown.ClearSelection();
-                breedDropDown.Items.FindByValue((result.breedid).ToString()).Selected = true;
+                breedDropDown.Items.FindByValue(result.breedid.ToString()).Selected = true;
             }
         }
     }
@@ -423,7 +407,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                 OverallRating.CurrentRating = 5;
             }
 
-            ImageMarker.Src = "http://maps.google.com/mapfiles/marker" + Char.ConvertFromUtf32(Char.ConvertToUtf32("A", 0) + MarkerIndex) + ".png";
+            ImageMarker.Src = "http://maps.google.com/mapfiles/marker" + Char.ConvertFromUtf32('A' + MarkerIndex) + ".png";
         }
     }
 
@@ -471,9 +455,8 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
 
             Account account = dataContext.Accounts.Where(a => a.id == int.Parse(Session["petlog"].ToString())).First();
 
-            string petType = "";
+            string petType = petTypeDropDown.SelectedItem.Text;
             string petSpecialInstructions = "";
-            petType = petTypeDropDown.SelectedItem.Text;
             if (specialInstructionsTxtBox.Text.Trim() != "")
                 petSpecialInstructions = specialInstructionsTxtBox.Text.Trim();
             DateTime? petDate = null;
@@ -524,7 +507,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
                                .Replace("{professional}", availableTime.Professional.firstname + " " + availableTime.Professional.lastname)
                               .Replace("{practice}", availableTime.Professional.Account.name)
                               .Replace("{firstname}", account.firstname)
-                              .Replace("{isnewcustomer}", account.firstname + " " + account.lastname + (rdb_newclient.Checked == true ? " is a new customer." : " is an existing customer.")); ;
+                              .Replace("{isnewcustomer}", account.firstname + " " + account.lastname + (rdb_newclient.Checked ? " is a new customer." : " is an existing customer."));
 
                     MailAddress sendTo = new MailAddress(account.email);
                     MailMessage mailMessage = new MailMessage(sentFrom, sendTo) {
@@ -674,7 +657,7 @@ public class Controls_ProfessionalItemRow_2 : System.Web.UI.UserControl
     }
     protected void petTypeDropDown_OnSelectedIndexChanged(object sender, EventArgs e)
     {
-        breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text == "Cat" ? false : true;
+        breedDropDown.Enabled = petTypeDropDown.SelectedItem.Text != "Cat";
     }
 
     protected void ddlpet_names_selectindexchanged(object sender, EventArgs e)
